@@ -102,7 +102,8 @@ namespace ImportAlvorio.Tests
                 Assert.Equal("", form.m_StrSuoHao);
                 ((TextBox)Member(form, "txt_FilePath")).Text = typeof(FrmImport).Assembly.Location;
                 Call(form, "btn_import_Click");
-                Assert.False(form.backgroundWorker1.IsBusy);
+                Assert.Empty(RunWorker(form, DialogResult.OK));
+                Assert.Equal("", form.m_StrGuid);
             }
         }
 
