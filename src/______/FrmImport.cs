@@ -492,7 +492,7 @@ namespace ImportAlvorio
                     {
                         if (c1FlexGrid1[i, "IsResult"].ToString() == "1")
                         {
-                            byte[] bytes = _client.DownLoadGc_Data(c1FlexGrid1[i, "id"].ToString());
+                            byte[] bytes = _client.DownLoadGc_Data(c1FlexGrid1[i, "FileId"].ToString());
                             string str_Guid = string.Empty;
                             str_Guid = Guid.NewGuid().ToString();
                             string str_TempPath = Application.StartupPath + "/TempVerify/" + str_Guid;

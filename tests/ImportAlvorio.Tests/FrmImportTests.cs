@@ -189,5 +189,24 @@ namespace ImportAlvorio.Tests
                 Assert.True(((Button)Member(form, "btn_DownLoad")).Enabled);
             }
         }
+
+        [Fact]
+        public void DownloadSavesCheckedResultAndLooksForWinRar()
+        {
+            using (FrmImport form = LicensedForm())
+            {
+                string file;
+                byte[] bytes = Import(form, out file);
+                Call(form, "RefreshList");
+                form.m_StrSaveFilePath = Path.Combine(Path.GetDirectoryName(file), "下载结果.rar");
+                form.IntLX_Tread = 2;
+                form.backgroundWorker1.RunWorkerAsync();
+                List<string> texts = RunWorker(form, DialogResult.Yes);
+                Assert.Equal(bytes, File.ReadAllBytes(form.m_StrSaveFilePath));
+                Assert.Equal(2, texts.Count);
+                Assert.StartsWith("下载完成", texts[0]);
+                Assert.StartsWith("未找到解压工具WinRar", texts[1]);
+            }
+        }
     }
 }
