@@ -56,7 +56,7 @@ namespace ImportAlvorio.Tests
         }
 
         /// <summary>
-        /// 创建锁号之后的窗体（锁号检查之后）
+        /// 创建窗体并设置锁号（测试从锁号检查之后开始）
         /// </summary>
         private static FrmImport LicensedForm()
         {
@@ -68,10 +68,10 @@ namespace ImportAlvorio.Tests
         /// <summary>
         /// 写一个随机内容的压缩包并导入，返回它的内容
         /// </summary>
-        private static byte[] Import(FrmImport form, out string file)
+        private static byte[] Import(FrmImport form)
         {
             byte[] bytes = Guid.NewGuid().ToByteArray();
-            file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "检测数据.rar");
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "检测数据.rar");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, bytes);
             ((TextBox)Member(form, "txt_FilePath")).Text = file;
@@ -151,8 +151,7 @@ namespace ImportAlvorio.Tests
         {
             using (FrmImport form = LicensedForm())
             {
-                string file;
-                byte[] bytes = Import(form, out file);
+                byte[] bytes = Import(form);
                 string uploaded = Path.Combine(Environment.GetEnvironmentVariable("ALVORIO_DATA"),
                     DateTime.Now.ToString("yyyyMMdd"), form.m_StrGuid, form.m_StrGuid);
                 Assert.Equal(bytes, File.ReadAllBytes(uploaded));
@@ -164,8 +163,7 @@ namespace ImportAlvorio.Tests
         {
             using (FrmImport form = LicensedForm())
             {
-                string file;
-                Import(form, out file);
+                Import(form);
                 string first = form.m_StrGuid;
                 Call(form, "btn_import_Click");
                 Assert.Equal(new[] { "文件已经被提交！" }, RunWorker(form, DialogResult.OK));
@@ -178,8 +176,7 @@ namespace ImportAlvorio.Tests
         {
             using (FrmImport form = LicensedForm())
             {
-                string file;
-                Import(form, out file);
+                Import(form);
                 Call(form, "RefreshList");
                 C1.Win.C1FlexGrid.C1FlexGrid grid = (C1.Win.C1FlexGrid.C1FlexGrid)Member(form, "c1FlexGrid1");
                 Assert.Equal(2, grid.Rows.Count);
@@ -195,10 +192,9 @@ namespace ImportAlvorio.Tests
         {
             using (FrmImport form = LicensedForm())
             {
-                string file;
-                byte[] bytes = Import(form, out file);
+                byte[] bytes = Import(form);
                 Call(form, "RefreshList");
-                form.m_StrSaveFilePath = Path.Combine(Path.GetDirectoryName(file), "下载结果.rar");
+                form.m_StrSaveFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rar");
                 form.IntLX_Tread = 2;
                 form.backgroundWorker1.RunWorkerAsync();
                 List<string> texts = RunWorker(form, DialogResult.Yes);
