@@ -39,16 +39,19 @@ namespace ImportAlvorio.Tests
             DateTime until = DateTime.Now.AddSeconds(60);
             while (form.backgroundWorker1.IsBusy && DateTime.Now < until)
             {
-                Application.DoEvents();
+                bool boxOpen = false;
                 foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
                 {
                     FieldInfo text = box.GetType().GetField("msgbox_text", Private);
+                    boxOpen |= text != null;
                     if (text != null && answered.Add(box))
                     {
                         texts.Add((string)text.GetValue(box));
                         box.DialogResult = answer;
                     }
                 }
+                // 后台线程的消息框打开时不在本线程处理 X 事件
+                if (!boxOpen) Application.DoEvents();
                 Thread.Sleep(10);
             }
             Assert.False(form.backgroundWorker1.IsBusy);
