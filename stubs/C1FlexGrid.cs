@@ -54,7 +54,6 @@ namespace C1.Win.C1FlexGrid
         /// </summary>
         public bool AllowEditing
         {
-            get { return !ReadOnly; }
             set { ReadOnly = !value; }
         }
 
@@ -103,7 +102,6 @@ namespace C1.Win.C1FlexGrid
             /// </summary>
             public int DefaultSize
             {
-                get { return _grid.RowTemplate.Height; }
                 set { _grid.RowTemplate.Height = value; }
             }
         }
