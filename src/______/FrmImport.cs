@@ -89,6 +89,11 @@ namespace ImportAlvorio
         /// </summary>
         public string m_StrSaveFilePath = string.Empty;
 
+        /// <summary>
+        /// 导入文件的路径
+        /// </summary>
+        public string m_StrFilePath = string.Empty;
+
         #endregion
 
         #region 窗体初始化
@@ -269,8 +274,10 @@ namespace ImportAlvorio
             btn_DownLoad.Enabled = false;
             while (backgroundWorker1.IsBusy)
             {
+                Application.DoEvents();
             }
 
+            m_StrFilePath = txt_FilePath.Text;
             backgroundWorker1.RunWorkerAsync();
         }
 
@@ -331,6 +338,7 @@ namespace ImportAlvorio
                 timer1.Enabled = false;
                 while (backgroundWorker1.IsBusy)
                 {
+                    Application.DoEvents();
                 }
 
                 backgroundWorker1.RunWorkerAsync();
@@ -402,7 +410,7 @@ namespace ImportAlvorio
                 if (IntLX_Tread == 1)
                 {
 
-                    FileStream fileStream = new FileStream(txt_FilePath.Text, FileMode.Open);
+                    FileStream fileStream = new FileStream(m_StrFilePath, FileMode.Open);
                     byte[] bytes = new byte[fileStream.Length];
                     fileStream.Read(bytes, 0, bytes.Length);
                     fileStream.Flush();
@@ -417,7 +425,7 @@ namespace ImportAlvorio
 
                     m_StrGuid = Guid.NewGuid().ToString();
                    
-                    string sReturnInfo = _client.CheckGc_Data(m_StrGuid, Path.GetFileName(txt_FilePath.Text), m_StrSuoHao, md5Str);
+                    string sReturnInfo = _client.CheckGc_Data(m_StrGuid, Path.GetFileName(m_StrFilePath), m_StrSuoHao, md5Str);
                     bw.ReportProgress(20);
                     if (sReturnInfo == "")
                     {
@@ -466,10 +474,10 @@ namespace ImportAlvorio
                     }
 
                     bw.ReportProgress(80);
-                    if (ftpHelper.Upload(ClsCommon.ftpusername, ClsCommon.ftpPassword, txt_FilePath.Text, StrFTPIP + string.Format("{0:yyyyMMdd}", DateTime.Now) + "/" + m_StrGuid + "/", m_StrGuid))
+                    if (ftpHelper.Upload(ClsCommon.ftpusername, ClsCommon.ftpPassword, m_StrFilePath, StrFTPIP + string.Format("{0:yyyyMMdd}", DateTime.Now) + "/" + m_StrGuid + "/", m_StrGuid))
                     {
                         bw.ReportProgress(90);
-                        sReturnInfo = _client.UploadGCXX(m_StrGuid, Path.GetFileName(txt_FilePath.Text), string.Format("{0:yyyyMMdd}", DateTime.Now), m_StrSuoHao, md5Str);
+                        sReturnInfo = _client.UploadGCXX(m_StrGuid, Path.GetFileName(m_StrFilePath), string.Format("{0:yyyyMMdd}", DateTime.Now), m_StrSuoHao, md5Str);
                         if (sReturnInfo != "")
                         {
                             MessageBox.Show("导入数据失败,请将以下消息提交给GTicer:" + sReturnInfo + "！", "提示",

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +31,25 @@ namespace ImportAlvorio.Tests
         }
 
         /// <summary>
+        /// 以 answer 回答新弹出的消息框并记下文字，返回是否有消息框打开
+        /// </summary>
+        private static bool Answer(DialogResult answer, HashSet<Form> answered, List<string> texts)
+        {
+            bool boxOpen = false;
+            foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
+            {
+                FieldInfo text = box.GetType().GetField("msgbox_text", Private);
+                boxOpen |= text != null;
+                if (text != null && answered.Add(box))
+                {
+                    texts.Add((string)text.GetValue(box));
+                    box.DialogResult = answer;
+                }
+            }
+            return boxOpen;
+        }
+
+        /// <summary>
         /// 处理消息直到后台线程结束，以 answer 回答弹出的消息框，返回各消息框的文字
         /// </summary>
         private static List<string> RunWorker(FrmImport form, DialogResult answer)
@@ -39,19 +59,8 @@ namespace ImportAlvorio.Tests
             DateTime until = DateTime.Now.AddSeconds(60);
             while (form.backgroundWorker1.IsBusy && DateTime.Now < until)
             {
-                bool boxOpen = false;
-                foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    FieldInfo text = box.GetType().GetField("msgbox_text", Private);
-                    boxOpen |= text != null;
-                    if (text != null && answered.Add(box))
-                    {
-                        texts.Add((string)text.GetValue(box));
-                        box.DialogResult = answer;
-                    }
-                }
                 // 后台线程的消息框打开时不在本线程处理 X 事件
-                if (!boxOpen) Application.DoEvents();
+                if (!Answer(answer, answered, texts)) Application.DoEvents();
                 Thread.Sleep(10);
             }
             Assert.False(form.backgroundWorker1.IsBusy);
@@ -69,16 +78,18 @@ namespace ImportAlvorio.Tests
         }
 
         /// <summary>
-        /// 写一个随机内容的压缩包并导入，返回它的内容
+        /// 写一个随机内容的压缩包并导入（typed 不为空时在导入开始后输入到路径框），返回它的内容
         /// </summary>
-        private static byte[] Import(FrmImport form)
+        private static byte[] Import(FrmImport form, string typed = null)
         {
             byte[] bytes = Guid.NewGuid().ToByteArray();
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "检测数据.rar");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, bytes);
-            ((TextBox)Member(form, "txt_FilePath")).Text = file;
+            TextBox path = (TextBox)Member(form, "txt_FilePath");
+            path.Text = file;
             Call(form, "btn_import_Click");
+            if (typed != null) path.Text = typed;
             Assert.Empty(RunWorker(form, DialogResult.OK));
             return bytes;
         }
@@ -154,10 +165,45 @@ namespace ImportAlvorio.Tests
         {
             using (FrmImport form = LicensedForm())
             {
-                byte[] bytes = Import(form);
+                // 上传时改动路径框，上传的仍是选择的文件
+                byte[] bytes = Import(form, "");
                 string uploaded = Path.Combine(Environment.GetEnvironmentVariable("ALVORIO_DATA"),
                     DateTime.Now.ToString("yyyyMMdd"), form.m_StrGuid, form.m_StrGuid);
                 Assert.Equal(bytes, File.ReadAllBytes(uploaded));
+            }
+        }
+
+        [Fact]
+        public void ImportDuringDownloadRunsAfterIt()
+        {
+            using (FrmImport form = LicensedForm())
+            {
+                Import(form);
+                Call(form, "RefreshList");
+                string first = form.m_StrGuid;
+                form.m_StrSaveFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rar");
+                form.IntLX_Tread = 2;
+                BackgroundWorker download = form.backgroundWorker1;
+                download.RunWorkerAsync();
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(form.m_StrSaveFilePath), 30000));
+                // 下载没结束时开始导入：另一线程回答下载完成的消息框；导入到时仍在等待就换掉后台线程，让测试结束
+                ManualResetEvent done = new ManualResetEvent(false);
+                Thread answer = new Thread(() =>
+                {
+                    HashSet<Form> answered = new HashSet<Form>();
+                    DateTime until = DateTime.Now.AddSeconds(30);
+                    while (!done.WaitOne(10) && DateTime.Now < until)
+                    {
+                        Answer(DialogResult.No, answered, new List<string>());
+                    }
+                    if (!done.WaitOne(0)) form.backgroundWorker1 = new BackgroundWorker();
+                });
+                answer.Start();
+                Import(form);
+                done.Set();
+                answer.Join();
+                Assert.Same(download, form.backgroundWorker1);
+                Assert.NotEqual(first, form.m_StrGuid);
             }
         }
 
