@@ -1,7 +1,7 @@
 #!/usr/bin/python3
 """替身：矿权型检测的核查服务器（WebService ImportAlvorio 和 FTP 服务器），只在 127.0.0.1 上。
 
-端口取自 src/______/App.config，FTP 用户和密码取自 ClsCommon.cs。
+端口取自 src/ImportAlvorio/App.config，FTP 用户和密码取自 ClsCommon.cs。
 FTP 由 pyftpdlib 提供，根目录是命令行给出的数据目录；WebService 是 SOAP 1.1，
 替身的核查只比较上传文件的 MD5，通过时结果包就是收到的文件。
 
@@ -27,9 +27,9 @@ from pyftpdlib.servers import FTPServer
 
 NS = "http://tempuri.org/"
 ROOT = os.path.abspath(sys.argv[1])
-SRC = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "src", "______")
+SRC = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "src", "ImportAlvorio")
 SETTINGS = {e.get("key"): e.get("value") for e in ET.parse(os.path.join(SRC, "App.config")).iter("add")}
-with open(os.path.join(SRC, "____", "______", "ClsCommon.cs"), encoding="utf-8") as f:
+with open(os.path.join(SRC, "ClsCommon.cs"), encoding="utf-8") as f:
     COMMON = f.read()
 
 records = {}  # 编号 -> 登记的文件
