@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using ImportAlvorio;
-
 namespace ImportAlvorio
 {
     public static class ClsCommon

@@ -151,11 +151,9 @@ namespace ImportAlvorio
         {
             try
             {
-                string sReturnInfo = string.Empty;
-                
                 canPoll = false;
                 timer1.Enabled = false;
-                sReturnInfo = _client.GetGcList(m_StrSuoHao);
+                string sReturnInfo = _client.GetGcList(m_StrSuoHao);
 
                 if (sReturnInfo == "")
                 {
@@ -166,14 +164,12 @@ namespace ImportAlvorio
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.XmlResolver = null;
                 xmlDocument.LoadXml(sReturnInfo);
-                XmlNode root = null;
-                XmlNode node;
-                root = xmlDocument.SelectSingleNode("result");
+                XmlNode root = xmlDocument.SelectSingleNode("result");
                 btn_DownLoad.Enabled = false;
                 c1FlexGrid1.Rows.Count = 1;
                 for (int i = 0; i < root.ChildNodes.Count; i++)
                 {
-                    node = root.ChildNodes[i];
+                    XmlNode node = root.ChildNodes[i];
                     if (m_StrGuid == node.Attributes.GetNamedItem("id").Value)
                     {
                         c1FlexGrid1.Rows.Count = c1FlexGrid1.Rows.Count + 1;
@@ -380,11 +376,8 @@ namespace ImportAlvorio
         /// <param name="e"></param>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            {
-                BackgroundWorker bw = sender as BackgroundWorker;
-                UploadKQGCFile(bw);
-            }
-
+            BackgroundWorker bw = sender as BackgroundWorker;
+            UploadKQGCFile(bw);
         }
 
         /// <summary>
@@ -435,7 +428,7 @@ namespace ImportAlvorio
                     {
                         if (sReturnInfo.IndexOf("#GUID#") >= 0)
                         {
-                            MessageBox.Show("文件已经被提交！", "提示", MessageBoxButtons.OK); ;
+                            MessageBox.Show("文件已经被提交！", "提示", MessageBoxButtons.OK);
                             m_StrGuid = sReturnInfo.Replace("#GUID#", "");
                             canPoll = true;
                             return;
@@ -444,7 +437,7 @@ namespace ImportAlvorio
                         {
                             if (sReturnInfo == "NOSUOHAO")
                             {
-                                MessageBox.Show("导入失败，数据没有指定市锁！", "提示", MessageBoxButtons.OK); ;
+                                MessageBox.Show("导入失败，数据没有指定市锁！", "提示", MessageBoxButtons.OK);
                                 return;
                             }
                             else
@@ -501,8 +494,7 @@ namespace ImportAlvorio
                         if (c1FlexGrid1[i, "IsResult"].ToString() == "1")
                         {
                             byte[] bytes = _client.DownLoadGc_Data(c1FlexGrid1[i, "FileId"].ToString());
-                            string str_Guid = string.Empty;
-                            str_Guid = Guid.NewGuid().ToString();
+                            string str_Guid = Guid.NewGuid().ToString();
                             string str_TempPath = Application.StartupPath + "/TempVerify/" + str_Guid;
                             Directory.CreateDirectory(str_TempPath);
 
@@ -510,8 +502,7 @@ namespace ImportAlvorio
 
                             str_TempPath = str_TempPath + "/" + Path.GetFileName(c1FlexGrid1[i, "FileGuid"].ToString());
                             FileStream fileStream = new FileStream(str_TempPath, FileMode.Create);
-                            byte[] data = bytes;
-                            fileStream.Write(data, 0, data.Length);
+                            fileStream.Write(bytes, 0, bytes.Length);
                             fileStream.Flush();
                             fileStream.Close();
 
@@ -537,9 +528,7 @@ namespace ImportAlvorio
                             DialogResult dr1 = MessageBox.Show("下载完成，文件存储在路径" + str_SqlPath + "下！是否立即打开？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                             if (dr1 == DialogResult.Yes)
                             {
-                                string str_winrar;
-                                str_winrar = string.Empty;
-                                str_winrar = ToolHelper.getValueRegEdit("SOFTWARE\\ZensaRia\\SetDemo", "SPath");
+                                string str_winrar = ToolHelper.getValueRegEdit("SOFTWARE\\ZensaRia\\SetDemo", "SPath");
                                 if (str_winrar == "")
                                 {
                                     MessageBox.Show("未找到解压工具WinRar！请打开WinRar软件，选择文件位置打开！\r\n请修改HBQCtoPDTcoInterface的系统配置", "提示",
@@ -589,7 +578,6 @@ namespace ImportAlvorio
         {
             try
             {
-                string path = _path;
                 //根据创建页面的编码保存文本文件
 
                 WebClient wc = new WebClient();
@@ -612,15 +600,15 @@ namespace ImportAlvorio
 
                 //根据编码类型创建文件，并写入数据
 
-                if (!File.Exists(path))
+                if (!File.Exists(_path))
                 {
-                    FileStream create = new FileStream(path, FileMode.Create);
+                    FileStream create = new FileStream(_path, FileMode.Create);
                     create.Close();
                 }
                 Encoding coding = Encoding.Default;
                 if (_mod > 0) coding = Encoding.UTF8;
 
-                StreamWriter sw = new StreamWriter(path, false, coding);
+                StreamWriter sw = new StreamWriter(_path, false, coding);
                 try
                 {
                     sw.Write(read);
@@ -632,7 +620,7 @@ namespace ImportAlvorio
                 }
                 XmlDocument xf = new XmlDocument();
                 xf.XmlResolver = null;
-                xf.Load(path);
+                xf.Load(_path);
                 return xf;
             }
             catch (Exception)
@@ -701,7 +689,6 @@ namespace ImportAlvorio
             try
             {
 
-                string path = _path;
                 //根据创建页面的编码保存文本文件
 
                 WebClient wc = new WebClient();
@@ -721,14 +708,14 @@ namespace ImportAlvorio
 
                 //根据编码类型创建文件，并写入数据
 
-                if (!File.Exists(path))
+                if (!File.Exists(_path))
                 {
-                    FileStream create = new FileStream(path, FileMode.Create);
+                    FileStream create = new FileStream(_path, FileMode.Create);
                     create.Close();
                 }
                 Encoding coding = Encoding.Default;
 
-                StreamWriter sw = new StreamWriter(path, false, coding);
+                StreamWriter sw = new StreamWriter(_path, false, coding);
                 try
                 {
                     sw.Write(read);
@@ -740,7 +727,7 @@ namespace ImportAlvorio
                 }
                 XmlDocument xf = new XmlDocument();
                 xf.XmlResolver = null;
-                xf.Load(path);
+                xf.Load(_path);
                 return xf;
             }
             catch (Exception)
