@@ -506,26 +506,26 @@ namespace ImportAlvorio
                             fileStream.Flush();
                             fileStream.Close();
 
-                            string str_SqlPath = m_StrSaveFilePath;
+                            string str_SavePath = m_StrSaveFilePath;
                             bw.ReportProgress(80);
-                            if (File.Exists(str_SqlPath))
+                            if (File.Exists(str_SavePath))
                             {
-                                DialogResult dr = MessageBox.Show(str_SqlPath + "该文件已存在，是否覆盖？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                                DialogResult dr = MessageBox.Show(str_SavePath + "该文件已存在，是否覆盖？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                                 if (dr == DialogResult.Yes)
                                 {
-                                    File.Delete(str_SqlPath);
-                                    File.Copy(str_TempPath, str_SqlPath);
+                                    File.Delete(str_SavePath);
+                                    File.Copy(str_TempPath, str_SavePath);
                                      
                                 }
                             }
                             else
                             {
-                                File.Delete(str_SqlPath);
-                                File.Copy(str_TempPath, str_SqlPath);
+                                File.Delete(str_SavePath);
+                                File.Copy(str_TempPath, str_SavePath);
                                  
                             }
                             bw.ReportProgress(100);
-                            DialogResult dr1 = MessageBox.Show("下载完成，文件存储在路径" + str_SqlPath + "下！是否立即打开？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                            DialogResult dr1 = MessageBox.Show("下载完成，文件存储在路径" + str_SavePath + "下！是否立即打开？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                             if (dr1 == DialogResult.Yes)
                             {
                                 string str_winrar = ToolHelper.getValueRegEdit("SOFTWARE\\ZensaRia\\SetDemo", "SPath");
@@ -538,7 +538,7 @@ namespace ImportAlvorio
                                 {
                                     if (System.IO.File.Exists(str_winrar + "WinRAR.exe"))
                                     {
-                                        System.Diagnostics.Process.Start(str_winrar + "WinRAR.exe", str_SqlPath);
+                                        System.Diagnostics.Process.Start(str_winrar + "WinRAR.exe", str_SavePath);
                                     }
                                     else
                                     {
